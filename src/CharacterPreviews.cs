@@ -78,7 +78,7 @@ public class CharacterPreviews : MonoBehaviour
     {
         if(instance.textures[player] == null)
             return 0;
-        return instance.textures[player].PreviewSkin(skin);
+        return instance.textures[player].PreviewSkin(skin, false);
     }
 
 
@@ -111,7 +111,7 @@ public class CharacterPreviews : MonoBehaviour
 
         instance.textures[player] = mat;
 
-        instance.textures[player].PreviewSkin(skin);
+        instance.textures[player].PreviewSkin(skin, false);
         instance.hasMaterials[player] = true;
     }
 }

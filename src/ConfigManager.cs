@@ -3,7 +3,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Utilities;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening;
+using GalteTra.LSAssets.Scripts.LevelManagement;
 
 public class ConfigManager : MonoBehaviour
 {

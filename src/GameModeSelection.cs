@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
+using GalteTra.LSAssets.Scripts.LevelManagement;
 
 public class GameModeSelection : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using GalteTra.LSAssets.Scripts.LevelManagement;
 
 /// <summary>
 /// Pressing starts timing the attack. Releasing picks the attack by how long the button was held.

@@ -21,7 +21,7 @@ public class PlayerFunction_Paint : AbsPlayerFunction
         {
             // The stun rule only turns on here; it stays false when ConfigManager.instance is
             // null.
-            if(ConfigManager.instance.gameRules.rulesForGamemodes.Contains(GameModeManager.GameModeConfiguration.AdditionalGameModeSpecificRules.PaintTheTown_StunOnHittingAnotherColor)) useStunRule = true;
+            if(ConfigManager.instance.gameRules.rulesForGamemodes.Contains(GameModeConfiguration.AdditionalGameModeSpecificRules.PaintTheTown_StunOnHittingAnotherColor)) useStunRule = true;
         }
     }
 

@@ -5,7 +5,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 using TMPro;
 using UnityEngine.UI;
-using DG.Tweening;
 
 /// <summary>
 /// Drives one player's lobby panel: character, weapon, skin, name, rebinding, keyboard sharing and

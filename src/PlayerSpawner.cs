@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using DG.Tweening;
 
 /// <summary>
 /// Spawns configured players at scene start, wires their input, models and animations, then sets

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Manages the state of a player, orchestrating state changes and events such as attacks and player conditions. 
