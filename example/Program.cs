@@ -1,0 +1,80 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Starts the game in a scene (MainMenu by default) and reads commands from standard input, one a
+/// line: wait, press, release, stick, unplug, plug, click, set, show, quit, and # comments.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        Game.Start(args.Length > 0 ? args[0] : "MainMenu");
+        Host.Frame();
+        string line;
+        while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            try
+            {
+                Run(line, Console.Out);
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            {
+                Console.WriteLine("? " + e.Message);
+            }
+        }
+        return 0;
+    }
+
+    static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    /// <summary>Runs one command line and writes what it shows.</summary>
+    public static void Run(string line, TextWriter output)
+    {
+        string[] w = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0 || w[0].StartsWith("#")) return;
+        switch (w[0])
+        {
+            case "wait": Host.Run(Number(w[1])); break;
+            case "press": Host.Press(w[1], w[2]); break;
+            case "release": Host.Release(w[1], w[2]); break;
+            case "stick": Host.Stick(w[1], Number(w[2]), Number(w[3]), w.Length > 4 ? w[4] : null); break;
+            case "unplug": Host.Unplug(w[1]); break;
+            case "plug": Host.Plug(w[1]); break;
+            case "click":
+                if (!Host.Click(string.Join(" ", w.Skip(1)))) output.WriteLine("? no active button or toggle named " + string.Join(" ", w.Skip(1)));
+                break;
+            case "set":
+                if (!Host.SetValue(w[1], string.Join(" ", w.Skip(2)))) output.WriteLine("? nothing to set named " + w[1]);
+                break;
+            case "show": Show(output); break;
+            case "quit": Application.Quit(); break;
+            default: output.WriteLine("? unknown command " + w[0]); break;
+        }
+    }
+
+    /// <summary>The active scene, every active text, and each player's position and control state.</summary>
+    public static void Show(TextWriter output)
+    {
+        output.WriteLine("scene: " + SceneManager.GetActiveScene().name + string.Format(CultureInfo.InvariantCulture, "  (time {0:F2}, timeScale {1})", Time.time, Time.timeScale));
+        foreach (var go in Host.Objects.Where(o => o.activeInHierarchy))
+        {
+            var text = go.GetComponent<TMP_Text>();
+            if (text != null) output.WriteLine("  " + go.name + ": " + text.text.Replace("\n", " | "));
+        }
+        foreach (var go in Host.Objects.Where(o => o.activeInHierarchy))
+        {
+            var state = go.GetComponent<PlayerStateHandler>();
+            if (state == null) continue;
+            Vector3 p = go.transform.position;
+            output.WriteLine(string.Format(CultureInfo.InvariantCulture, "  player {0}: position ({1:F2}, {2:F2}, {3:F2}) {4}{5}{6}",
+                state.myId + 1, p.x, p.y, p.z, state.controlState, state.isGrounded ? " grounded" : "", state.isAttacking ? " attacking" : ""));
+        }
+    }
+}
