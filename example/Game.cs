@@ -35,11 +35,22 @@ public static partial class Game
         Controls = new TGCB();
         prefabs.Clear();
         RegisterResources();
+        Host.RegisterScene("MainMenu", BuildMainMenu);
+        Host.RegisterScene("CharacterSelection", BuildCharacterSelection);
+        Host.RegisterScene("GameModeSelection", BuildGameModeSelection);
         Host.RegisterScene("JPNGardens", () => BuildMatch("Battle"));
-        Host.RegisterScene("MainMenu", () => Placeholder("MainMenu"));
-        Host.RegisterScene("CharacterSelection", () => Placeholder("CharacterSelection"));
-        Host.RegisterScene("GameModeSelection", () => Placeholder("GameModeSelection"));
+        RegisterModeLevels();
     }
+
+    /// <summary>Each game mode GameModeSelection offers, with the level scene that plays it.</summary>
+    public static readonly (string mode, string scene)[] Modes =
+    {
+        ("Battle", "JPNGardens"),
+        ("Floor is Lava", "LavaPit"),
+        ("Four-Ball", "FurBallCourt"),
+        ("Paint the Town", "PaintTown"),
+        ("Water Whirl", "WhirlPool")
+    };
 
     /// <summary>A scene whose content is not built yet: just a camera.</summary>
     static void Placeholder(string name)

@@ -1,0 +1,7 @@
+/// <summary>
+/// The main menu scene.
+/// </summary>
+public static partial class Game
+{
+    static void BuildMainMenu() => Placeholder("MainMenu");
+}
