@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Starts the game in a scene (MainMenu by default) and reads commands from standard input, one a
-/// line: wait, press, release, stick, unplug, plug, click, set, show, quit, and # comments.
+/// line: wait, press, release, stick, unplug, plug, click, select, set, show, quit, and # comments.
 /// </summary>
 public static class Program
 {
@@ -49,6 +49,9 @@ public static class Program
             case "plug": Host.Plug(w[1]); break;
             case "click":
                 if (!Host.Click(string.Join(" ", w.Skip(1)))) output.WriteLine("? no active button or toggle named " + string.Join(" ", w.Skip(1)));
+                break;
+            case "select":
+                if (!Host.Select(w[1], w.Length > 2 && w[2] == "pointer")) output.WriteLine("? nothing to select named " + w[1]);
                 break;
             case "set":
                 if (!Host.SetValue(w[1], string.Join(" ", w.Skip(2)))) output.WriteLine("? nothing to set named " + w[1]);

@@ -35,6 +35,14 @@ namespace GalteTra.LSAssets.Scripts.LevelManagement
             StartCoroutine(Transition(scene, delay));
         }
 
+        /// <summary>
+        /// The form a button's click calls, with the scene alone.
+        /// </summary>
+        public void StartTransition(string scene)
+        {
+            StartTransition(scene, 1f);
+        }
+
         IEnumerator Transition(string scene, float delay)
         {
             Animator fade = GetComponent<Animator>();

@@ -107,6 +107,8 @@ public class MenuButtonBehaviour : MonoBehaviour
         // during editor, break and exit play mode instead
         UnityEditor.EditorApplication.isPlaying = false;
         
+        #else
+        Application.Quit();
         #endif
     }
 }

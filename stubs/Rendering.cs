@@ -177,5 +177,8 @@ namespace UnityEngine
             new AnimatorStateInfo { normalizedTime = stateTime / StateLength, length = StateLength, loop = looping };
 
         void Update() => stateTime += Time.deltaTime;
+
+        /// <summary>Activated again, it starts from its looping entry state (MenuButtonBehaviour's panels).</summary>
+        void OnEnable() => (stateTime, looping) = (0f, true);
     }
 }
