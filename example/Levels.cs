@@ -120,8 +120,9 @@ public static partial class Game
         var endScores = new List<TextMeshProUGUI>();
         for (int i = 1; i <= 4; i++)
         {
-            endModules.Add(Text(endPanel.transform, "EndName" + i, "Player " + i).gameObject);
-            endScores.Add(Text(endPanel.transform, "EndScore" + i, "0"));
+            var endName = Text(endPanel.transform, "EndName" + i, "Player " + i);
+            endModules.Add(endName.gameObject);
+            endScores.Add(Text(endName.transform, "EndScore" + i, "0"));
         }
         var toModes = Button(endPanel.transform, "ToGameModeSelection", ui, "ToGameModeSelection");
         Button(endPanel.transform, "ToCharacterSelection", ui, "ToCharacterSelection");
@@ -132,7 +133,7 @@ public static partial class Game
             images.Add(new UIHandlerScript.ModelImageToPair { modelToPair = model, activeImage = Picture(model.ToString()) });
         Add<UIHandlerScript>(ui.gameObject, "modules", modules, "scoreCountList", scores, "endModules", endModules, "endScore", endScores,
             "stunnedSlider", sliders, "stunnedImage", stunned, "characterNames", names, "characterImage", portraits,
-            "playerName", names.ToArray(), "levelTransition", LevelTransition(), "informationText", info, "modelImages", images);
+            "levelTransition", LevelTransition(), "informationText", info, "modelImages", images);
 
         var timer = Add<Timer>(Obj("Timer", hud), "timerCountdown", clock, "startAnimations", countdown, "animUi", animUI, "ui", ui,
             "pauseButton", pauseButton, "focusEndButton", toModes);

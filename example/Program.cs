@@ -6,6 +6,7 @@ using StandIn;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 /// <summary>
 /// Starts the game in a scene (MainMenu by default) and reads commands from standard input, one a
@@ -59,14 +60,25 @@ public static class Program
         }
     }
 
-    /// <summary>The active scene, every active text, and each player's position and control state.</summary>
+    static string At(GameObject go) => FormattableString.Invariant($"({go.transform.position.x:F2}, {go.transform.position.y:F2}, {go.transform.position.z:F2})");
+
+    /// <summary>
+    /// The active scene; every active text (a marker's with its position), slider, image and camera;
+    /// each player's position and control state.
+    /// </summary>
     public static void Show(TextWriter output)
     {
         output.WriteLine("scene: " + SceneManager.GetActiveScene().name + string.Format(CultureInfo.InvariantCulture, "  (time {0:F2}, timeScale {1})", Time.time, Time.timeScale));
         foreach (var go in Host.Objects.Where(o => o.activeInHierarchy))
         {
             var text = go.GetComponent<TMP_Text>();
-            if (text != null) output.WriteLine("  " + go.name + ": " + text.text.Replace("\n", " | "));
+            var slider = go.GetComponent<Slider>();
+            var image = go.GetComponent<Image>();
+            var camera = go.GetComponent<Camera>();
+            if (text != null) output.WriteLine("  " + go.name + ": " + text.text.Replace("\n", " | ") + (go.GetComponent<LookAtMeAllwaysSenpai>() != null ? " at " + At(go) : ""));
+            if (slider != null) output.WriteLine(FormattableString.Invariant($"  {go.name}: slider {slider.value:F2}"));
+            if (image != null) output.WriteLine("  " + go.name + ": image " + (image.sprite != null ? image.sprite.name : "none"));
+            if (camera != null) output.WriteLine(FormattableString.Invariant($"  {go.name}: at {At(go)}, field of view {camera.fieldOfView:F1}"));
         }
         foreach (var go in Host.Objects.Where(o => o.activeInHierarchy))
         {
