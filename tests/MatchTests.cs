@@ -12,6 +12,7 @@ public class MatchTests
     public void LevelStartedDirectlyPlaysToItsEndAndPicksTheWinner()
     {
         Game.Start("JPNGardens");
+        GameObject.Find("PlayerInputManager").GetComponent<GameModeManager>().config.timeLimitValue = 20;
         Host.Run(1);
         Assert.Equal(new Vector3(-4, 1, -4), PlayerSpawner.players[0].transform.position);
         Assert.Equal(new Vector3(4, 1, -4), PlayerSpawner.players[1].transform.position);
@@ -20,10 +21,10 @@ public class MatchTests
 
         Host.Run(4);
         Assert.True(Timer.gameActive);
-        Assert.Equal("01:57", GameObject.Find("Clock").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal("00:17", GameObject.Find("Clock").GetComponent<TMPro.TextMeshProUGUI>().text);
         GameModeManager.AddScore(1, 10);
 
-        Host.Run(120);
+        Host.Run(20);
         Assert.False(Timer.gameActive);
         Assert.Equal("00:00", GameObject.Find("Clock").GetComponent<TMPro.TextMeshProUGUI>().text);
         Animator Animator(int i) => PlayerSpawner.players[i].GetComponentInChildren<Animator>();
