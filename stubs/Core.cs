@@ -471,6 +471,7 @@ namespace UnityEngine
         public static readonly List<Object> destroyQueue = new List<Object>();
         public static readonly List<(Object obj, float time)> delayedDestroys = new List<(Object, float)>();
         public static int sequence, frame, assetDepth, deferDepth;
+        static bool inFrame;
         public static double scaledTime, unscaledTime;
         public static event Action BeforeUpdate;
         public static event Action AfterFrame;
@@ -728,6 +729,7 @@ namespace UnityEngine
         public static void Frame()
         {
             frame++;
+            inFrame = true;
             float dt = FrameLength * Time.timeScale;
             scaledTime += dt;
             unscaledTime += FrameLength;
@@ -755,6 +757,7 @@ namespace UnityEngine
                 foreach (var o in batch) DestroyNow(o);
             }
             AfterFrame?.Invoke();
+            inFrame = false;
         }
 
         static void RunStarts()
@@ -830,7 +833,8 @@ namespace UnityEngine
                     continue;
                 }
                 co.waitingOn = y;
-                co.yieldFrame = frame;
+                // Host input between frames belongs to the coming frame, so its yields resume the one after.
+                co.yieldFrame = inFrame ? frame : frame + 1;
                 co.yieldTime = Time.time;
                 co.yieldRealtime = Time.unscaledTime;
                 if (y is WaitUntil wu && wu.predicate()) { co.waitingOn = null; continue; }
