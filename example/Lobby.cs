@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -29,7 +30,7 @@ public static partial class Game
             modelers[i] = holder.AddComponent<PlayerModeler>();
             holder.AddComponent<PlayerAnimations>();
         }
-        Add<LobbyLog>(Obj("LobbyLog"), "previews", Add<CharacterPreviews>(previews, "modelers", modelers, "textures", new ModelAlternativeTextures[4]));
+        Add<SetupLog>(Obj("SetupLog"), "previews", Add<CharacterPreviews>(previews, "modelers", modelers, "textures", new ModelAlternativeTextures[4]));
     }
 
     /// <summary>The lobby player: its PlayerInput joins it before SpawnPlayerSetupMenu gives it a menu.</summary>
@@ -102,10 +103,10 @@ public static partial class Game
 }
 
 /// <summary>
-/// The example's lobby log: writes each preview's character and costume, and each player's
-/// configuration, whenever they change, so a run shows joining, choosing and readying.
+/// The example's log for the lobby and mode selection: writes the game rules in ConfigManager and,
+/// in the lobby, each preview's costume and each player's configuration, whenever they change.
 /// </summary>
-public class LobbyLog : MonoBehaviour
+public class SetupLog : MonoBehaviour
 {
     public CharacterPreviews previews;
     readonly Dictionary<string, string> shown = new Dictionary<string, string>();
@@ -119,6 +120,11 @@ public class LobbyLog : MonoBehaviour
 
     void LateUpdate()
     {
+        if (ConfigManager.instance == null) return;
+        var rules = ConfigManager.instance.gameRules;
+        Note("Rules", $"{rules.playingLimit}, time {rules.timeLimit}, score {rules.scoreLimit}, interval {rules.extra}; " +
+            string.Join(", ", rules.rulesForManager.Select(r => r.ToString()).Concat(rules.rulesForGamemodes.Select(r => r.ToString()))));
+        if (previews == null) return;
         var configs = ConfigManager.instance.playerConfigs;
         for (int i = 0; i < 4; i++)
         {

@@ -111,12 +111,14 @@ public class GameModeManager : MonoBehaviour
     bool scoreBreakOnZero = false;
     /// <summary>
     /// Config is read first because it resets static rules and gravity and fills the limits used
-    /// below. Each call subscribes ScoreCheck again.
+    /// below. Each setting call subscribes ScoreCheck again.
     /// </summary>
     public void SetUpGame(GameObject[] players, bool unset = false){
         ModifyGameBasedOnConfig();
         gameDifficulty = 1;
-        ScoreUpdate += ScoreCheck;
+        if(unset == false){
+            ScoreUpdate += ScoreCheck;
+        }
         PlayerScores = new int[PLAYERLIMIT];
         StunValues = new Health[]{new Health(), new Health(), new Health(),new Health()};
         // A null slot is skipped, but a player lacking either component returns early, leaving
