@@ -99,17 +99,17 @@ public class MainMenuTests
         Named("TriviaText").GetComponent<TextMeshProUGUI>().text = "";
         Host.Select("NextTrivia", pointer: true);
         Assert.Equal("", TextOf("TriviaText"));
-        Host.Frame();
+        Host.Run(2f / 60);
         Host.Select("NextTrivia");
         Assert.NotEqual("", TextOf("TriviaText"));
-        Host.Frame();
+        Host.Run(2f / 60);
         Assert.Equal("PlayButton", Selected);
 
         Host.Click("OptionsButton");
         Host.Frame();
         Host.Select("CloudsToggle", pointer: true);
         Assert.False(Named("Clouds").activeSelf);
-        Host.Frame();
+        Host.Run(2f / 60);
         Assert.Equal("MusicSlider", Selected);
     }
 

@@ -212,7 +212,7 @@ public class ScoringTests
         Assert.Equal(PlayerControlState.Killed, State(1).controlState);
         Manager.SetDeathFlag(2, true);
         State(0).Killed(-1);
-        Host.Frame();
+        Host.Run(2f / 60);
         Assert.Equal(PlayerControlState.Invulnerable, State(1).controlState);
         Assert.Equal(PlayerControlState.Invulnerable, State(0).controlState);
         Assert.False(Manager.StunValues[1].isDead);
