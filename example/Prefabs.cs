@@ -42,6 +42,7 @@ public static partial class Game
         var model = Obj("Model", root.transform, 0, -1, 0);
         Add<PlayerModeler>(model, "defaultPlaceholderModel", Obj("Placeholder", model.transform));
         var audio = model.AddComponent<AudioSource>();
+        model.AddComponent<WalkClip>();
         Add<PlayerAnimations>(model, "playerAudio", audio,
             "footstepsfx", new List<PlayerAnimations.FootStepSounds>
             {
@@ -77,7 +78,7 @@ public static partial class Game
         var respawn = Add<PlayerFunction_Respawn>(root, "rb", body, "visuals", model);
         var paint = root.AddComponent<PlayerFunction_Paint>();
         Add<PlayerCore>(root, "playerFunctions", new AbsPlayerFunction[] { respawn, paint }, "groundMask", (LayerMask)(1 << GroundLayer),
-            "feet", feet, "currentState", state, "myRb", body);
+            "feet", feet, "currentState", state, "myRb", body, "rayDetectRadius", 0.4f);
         return root;
     });
 

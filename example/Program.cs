@@ -59,7 +59,10 @@ public static class Program
         }
     }
 
-    /// <summary>The active scene, every active text, and each player's position and control state.</summary>
+    /// <summary>
+    /// The active scene, every active text, each player's position, control state, last animator
+    /// trigger and footstep, and the sounds playing.
+    /// </summary>
     public static void Show(TextWriter output)
     {
         output.WriteLine("scene: " + SceneManager.GetActiveScene().name + string.Format(CultureInfo.InvariantCulture, "  (time {0:F2}, timeScale {1})", Time.time, Time.timeScale));
@@ -73,8 +76,16 @@ public static class Program
             var state = go.GetComponent<PlayerStateHandler>();
             if (state == null) continue;
             Vector3 p = go.transform.position;
-            output.WriteLine(string.Format(CultureInfo.InvariantCulture, "  player {0}: position ({1:F2}, {2:F2}, {3:F2}) {4}{5}{6}",
-                state.myId + 1, p.x, p.y, p.z, state.controlState, state.isGrounded ? " grounded" : "", state.isAttacking ? " attacking" : ""));
+            var animator = go.GetComponentInChildren<Animator>();
+            var mesh = go.GetComponentInChildren<SkinnedMeshRenderer>();
+            var step = go.GetComponentInChildren<PlayerAnimations>()?.GetComponent<AudioSource>();
+            output.WriteLine(string.Format(CultureInfo.InvariantCulture, "  player {0}: position ({1:F2}, {2:F2}, {3:F2}) {4}{5}{6}{7}{8}{9}",
+                state.myId + 1, p.x, p.y, p.z, state.controlState, state.isGrounded ? " grounded" : "", state.isAttacking ? " attacking" : "",
+                animator != null && Host.LastTrigger(animator) != null ? " anim " + Host.LastTrigger(animator) : "",
+                mesh != null && mesh.sharedMaterials.Any(m => m is null) ? " flashing" : "",
+                step != null && Host.LastOneShot(step) != null ? " step " + Host.LastOneShot(step).name : ""));
         }
+        var sounds = Host.Objects.Where(o => o.name == "SoundEffect").Select(o => o.GetComponent<AudioSource>().clip.name).ToList();
+        if (sounds.Count > 0) output.WriteLine("  sounds: " + string.Join(", ", sounds));
     }
 }

@@ -15,7 +15,7 @@ public class PlayerInputReceiver : MonoBehaviour
 
     [Header("Player Abilities Var")]
     public AbsPlayerAbility moveAction;       // Take input from 1 or 2d responding axes (WASD,DPad, Left Stick)     V2(X,Y)
-    public AbsPlayerAbility jumpAction;       // Take input from binary input axes (Space, A-Button, ...)             ButtonPressCounter(int)
+    public AbsPlayerAbility jumpAction;       // Take input from binary input axes (Space, A-Button, ...)             Strength(float)
     public AbsPlayerAbility attackAction;       // Take input from binary input axes (Space, A-Button, ...)             ButtonPressCounter(int)
     public AbsPlayerAbility lookAction;       // Take the movement axes to turn the player                            V2(X,Y)
 
@@ -54,7 +54,7 @@ public class PlayerInputReceiver : MonoBehaviour
         // Jump input is dropped outside an active round or while jumping is disabled for this
         // player.
         if (!Timer.gameActive || ! abilities.canJump) return;                   // if no game is active ignore changing input
-        jumpAction?.ReceiveInput(1);                                            // Simulate player pressing the jump action once.
+        jumpAction?.ReceiveInput(1f);                                           // Simulate player pressing the jump action once.
     }
 
     private void OnAttack()
