@@ -71,7 +71,7 @@ public static class Program
         foreach (var go in Host.Objects.Where(o => o.activeInHierarchy))
         {
             var state = go.GetComponent<PlayerStateHandler>();
-            if (state == null) continue;
+            if (state == null || Array.IndexOf(PlayerSpawner.players, go) < 0) continue;
             Vector3 p = go.transform.position;
             output.WriteLine(string.Format(CultureInfo.InvariantCulture, "  player {0}: position ({1:F2}, {2:F2}, {3:F2}) {4}{5}{6}",
                 state.myId + 1, p.x, p.y, p.z, state.controlState, state.isGrounded ? " grounded" : "", state.isAttacking ? " attacking" : ""));

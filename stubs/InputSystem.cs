@@ -704,9 +704,10 @@ namespace UnityEngine.InputSystem
             set
             {
                 if (ReferenceEquals(value, m_Actions)) return;
-                if (initialized) UninitializeActions();
+                bool wasInitialized = initialized;
+                if (wasInitialized) UninitializeActions();
                 m_Actions = value;
-                if (initialized) InitializeActions();
+                if (wasInitialized) InitializeActions();
             }
         }
 
