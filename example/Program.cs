@@ -86,7 +86,7 @@ public static class Program
         foreach (var go in Host.Objects.Where(o => o.activeInHierarchy))
         {
             var state = go.GetComponent<PlayerStateHandler>();
-            if (state == null) continue;
+            if (state == null || Array.IndexOf(PlayerSpawner.players, go) < 0) continue;
             Vector3 p = go.transform.position;
             var animator = go.GetComponentInChildren<Animator>();
             var mesh = go.GetComponentInChildren<SkinnedMeshRenderer>();
