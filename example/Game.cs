@@ -52,11 +52,6 @@ public static partial class Game
         ("Water Whirl", "WhirlPool")
     };
 
-    /// <summary>A scene whose content is not built yet: just a camera.</summary>
-    static void Placeholder(string name)
-    {
-        Obj(name + " Camera").tag = "MainCamera";
-    }
 
     // ---------------- building helpers ----------------
 
