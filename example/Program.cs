@@ -29,6 +29,11 @@ public static class Program
             {
                 Console.WriteLine("? " + e.Message);
             }
+            catch (Exception e)
+            {
+                // A script's exception in a click or selection is logged and play goes on, as Unity's event system does.
+                Debug.LogException(e);
+            }
         }
         return 0;
     }
