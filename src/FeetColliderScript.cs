@@ -64,8 +64,8 @@ public class FeetColliderScript : MonoBehaviour
     {
         if (collision.gameObject.CompareTag("Head"))
         {
-            // The stun applies when the feet leave the head, not on contact. The id is read here, as
-            // the spawner sets it only after Start.
+            // The stun applies when the feet leave the head, not on contact.
+            // The id is read here, as the spawner sets it only after Start.
             myId = PlayerSpawner.FindMyPlayersId(mainParent);
             collision.gameObject.GetComponentInParent<PlayerStateHandler>().Stunned(myId);
         }

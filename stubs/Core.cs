@@ -221,9 +221,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
-
-        /// <summary>Calls the named method on every script of this object, as Unity's SendMessage.</summary>
-        public void SendMessage(string methodName, object value = null) => Engine.Send(gameObject, methodName, value);
     }
 
     public class Behaviour : Component
@@ -244,7 +241,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
-    public sealed class Transform : Component, IEnumerable
+    public sealed class Transform : Component
     {
         [SerializeField] Vector3 m_LocalPosition;
         [SerializeField] Quaternion m_LocalRotation = Quaternion.identity;
@@ -255,7 +252,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 lossyScale => m_LocalScale;
 
         public Vector3 position
         {
@@ -269,7 +265,6 @@ namespace UnityEngine
             set => m_LocalRotation = parentValue is null ? value : Quaternion.Inverse(parentValue.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -301,7 +296,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 TransformPoint(Vector3 point) => position + rotation * point;
 
         public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
@@ -311,7 +305,6 @@ namespace UnityEngine
         }
 
         public Transform Find(string childName) => children.FirstOrDefault(c => c.name == childName);
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     public class YieldInstruction { }
@@ -328,18 +321,10 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { seconds = time; }
     }
 
-    public class WaitForEndOfFrame : YieldInstruction { }
-
     public sealed class WaitUntil : YieldInstruction
     {
         internal readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-    }
-
-    public sealed class WaitWhile : YieldInstruction
-    {
-        internal readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -369,35 +354,21 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine is not null) routine.done = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines) if (co.owner == this) co.done = true;
-        }
-
         public void Invoke(string methodName, float time) =>
             Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = -1 });
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
             Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = repeatRate });
 
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.owner == this && i.method == methodName);
     }
 
     public static class Time
     {
         public static float time => (float)Engine.scaledTime;
         public static float deltaTime => Engine.FrameLength * timeScale;
-        public static float fixedDeltaTime => Engine.FrameLength;
         public static float unscaledTime => (float)Engine.unscaledTime;
         public static float unscaledDeltaTime => Engine.FrameLength;
-        public static float realtimeSinceStartup => (float)Engine.unscaledTime;
         public static int frameCount => Engine.frame;
         public static float timeScale { get; set; } = 1f;
     }
@@ -411,8 +382,6 @@ namespace UnityEngine
             Console.WriteLine(line);
         }
         public static void Log(object message) => Write(message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Write("Warning: " + message);
         public static void LogError(object message) => Write("Error: " + message);
         public static void LogException(Exception exception) => Write("Exception: " + (exception.InnerException ?? exception));
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
@@ -422,8 +391,6 @@ namespace UnityEngine
     public static class Application
     {
         internal static bool quitRequested;
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static void OpenURL(string url) => Debug.Log("Opening URL: " + url);
         public static void Quit()
         {
@@ -440,12 +407,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static void SetFloat(string key, float value) => values[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetString(string key, string value) => values[key] = value;
         public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void Save() { }
     }
 
     public static class Resources
@@ -800,7 +762,6 @@ namespace UnityEngine
                 case WaitForSeconds w: return Time.time >= co.yieldTime + w.seconds;
                 case WaitForSecondsRealtime w: return Time.unscaledTime >= co.yieldRealtime + w.seconds;
                 case WaitUntil w: return w.predicate();
-                case WaitWhile w: return !w.predicate();
                 case Coroutine inner: return inner.done;
                 case SceneManagement.AsyncOperation op: return op.isDone;
                 default: return true;

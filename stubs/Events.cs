@@ -1,14 +1,11 @@
 // Stand-in for UnityEngine.Events: UnityEvent and UnityEvent<T>, with persistent calls (the ones a
-// scene or prefab wires to a method by name, cloned with their object) and runtime listeners.
+// scene or prefab wires to a method by name, cloned with their object).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
     [Serializable]
     public class PersistentCall
     {
@@ -22,8 +19,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         protected void InvokePersistent(object dynamicArgument, bool hasDynamic)
         {
@@ -53,30 +48,12 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        UnityAction listeners;
-        public void AddListener(UnityAction call) => listeners += call;
-        public void RemoveListener(UnityAction call) => listeners -= call;
-        public void RemoveAllListeners() => listeners = null;
-
-        public void Invoke()
-        {
-            InvokePersistent(null, false);
-            listeners?.Invoke();
-        }
+        public void Invoke() => InvokePersistent(null, false);
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        UnityAction<T0> listeners;
-        public void AddListener(UnityAction<T0> call) => listeners += call;
-        public void RemoveListener(UnityAction<T0> call) => listeners -= call;
-        public void RemoveAllListeners() => listeners = null;
-
-        public void Invoke(T0 arg0)
-        {
-            InvokePersistent(arg0, true);
-            listeners?.Invoke(arg0);
-        }
+        public void Invoke(T0 arg0) => InvokePersistent(arg0, true);
     }
 }

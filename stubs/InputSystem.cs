@@ -196,7 +196,6 @@ namespace UnityEngine.InputSystem
         readonly object value;
         internal InputValue(object value) { this.value = value; }
         public T Get<T>() => InputAction.Convert<T>(value);
-        public bool isPressed => value is float f ? f >= 0.5f : value is Vector2 v && v.magnitude >= 0.5f;
     }
 
     [Serializable]
@@ -212,7 +211,6 @@ namespace UnityEngine.InputSystem
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() => Convert<TValue>(value);
-            public bool ReadValueAsButton() => value is float f ? f >= 0.5f : value is Vector2 v && v.magnitude >= 0.5f;
         }
 
         [SerializeField] internal string m_Name = "";
@@ -267,7 +265,6 @@ namespace UnityEngine.InputSystem
         public TValue ReadValue<TValue>() => Convert<TValue>(currentValue ?? Zero());
         public bool IsPressed() => isEnabled && Magnitude(currentValue) >= 0.5f;
         public bool WasPerformedThisFrame() => performedFrame == Time.frameCount;
-        public bool triggered => WasPerformedThisFrame();
 
         internal static TValue Convert<TValue>(object value)
         {
@@ -382,30 +379,13 @@ namespace UnityEngine.InputSystem
 
         // ----- setup and rebinding, as Unity's InputActionSetupExtensions and InputActionRebindingExtensions -----
 
-        public BindingSyntax AddBinding(string path, string interactions = null, string processors = null, string groups = null)
-        {
+        public void AddBinding(string path, string interactions = null, string processors = null, string groups = null) =>
             m_Bindings.Add(new InputBinding(path, m_Name, groups));
-            return new BindingSyntax(this, m_Bindings.Count - 1);
-        }
 
         public CompositeSyntax AddCompositeBinding(string composite, string interactions = null, string processors = null)
         {
             m_Bindings.Add(new InputBinding { name = composite, path = composite, action = m_Name, isComposite = true });
             return new CompositeSyntax(this);
-        }
-
-        public struct BindingSyntax
-        {
-            readonly InputAction action;
-            readonly int index;
-            internal BindingSyntax(InputAction action, int index) { this.action = action; this.index = index; }
-            public BindingSyntax WithGroup(string group)
-            {
-                var b = action.m_Bindings[index];
-                b.groups = string.IsNullOrEmpty(b.groups) ? group : b.groups + ";" + group;
-                action.m_Bindings[index] = b;
-                return this;
-            }
         }
 
         public struct CompositeSyntax
@@ -529,7 +509,6 @@ namespace UnityEngine.InputSystem
     public struct InputControlScheme
     {
         public string name { get; internal set; }
-        public string bindingGroup => name;
         internal List<string> requiredDevices;
         public bool SupportsDevice(InputDevice device) =>
             requiredDevices != null && requiredDevices.Any(p => string.Equals(p.Trim('<', '>'), device.layout, StringComparison.OrdinalIgnoreCase));

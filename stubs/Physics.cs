@@ -46,14 +46,10 @@ namespace UnityEngine
     {
         [SerializeField] float m_Mass = 1f;
         [SerializeField] bool m_IsKinematic;
-        [SerializeField] bool m_UseGravity = true;
         Vector3 m_Velocity;
 
         public Vector3 velocity { get => m_Velocity; set => m_Velocity = value; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get => m_Mass; set => m_Mass = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
-        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -71,18 +67,13 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
     }
 
     public class Collision
@@ -93,7 +84,6 @@ namespace UnityEngine
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
         public Transform transform => gameObject.transform;
         public ContactPoint[] contacts { get; internal set; }
-        public Vector3 relativeVelocity { get; internal set; }
     }
 
     public static class Physics
@@ -138,21 +128,20 @@ namespace UnityEngine
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 Bounds b = c.bounds;
                 if (b.Contains(origin)) continue;
-                if (!RayBox(origin, direction, b, out float t, out Vector3 normal) || t > maxDistance || t >= best) continue;
+                if (!RayBox(origin, direction, b, out float t) || t > maxDistance || t >= best) continue;
                 best = t;
-                hitInfo = new RaycastHit { collider = c, distance = t, point = origin + direction * t, normal = normal };
+                hitInfo = new RaycastHit { collider = c, distance = t };
             }
             return best < float.MaxValue;
         }
 
-        static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float tHit, out Vector3 normal)
+        static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float tHit)
         {
             float tMin = 0f, tMax = float.MaxValue;
-            normal = Vector3.zero;
             tHit = 0f;
             float[] oo = { o.x, o.y, o.z }, dd = { d.x, d.y, d.z };
             float[] lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
-            int axis = -1;
+            bool entered = false;
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(dd[i]) < 1e-8f)
@@ -162,16 +151,12 @@ namespace UnityEngine
                 }
                 float t1 = (lo[i] - oo[i]) / dd[i], t2 = (hi[i] - oo[i]) / dd[i];
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > tMin) { tMin = t1; axis = i; }
+                if (t1 > tMin) { tMin = t1; entered = true; }
                 tMax = Math.Min(tMax, t2);
                 if (tMin > tMax) return false;
             }
-            if (axis < 0) return false;
             tHit = tMin;
-            float[] n = new float[3];
-            n[axis] = dd[axis] > 0 ? -1 : 1;
-            normal = new Vector3(n[0], n[1], n[2]);
-            return true;
+            return entered;
         }
 
         /// <summary>The capsule is tested as the box around it.</summary>
@@ -195,7 +180,7 @@ namespace UnityEngine
             var statics = colliders.Where(c => !c.isTrigger && c.attachedRigidbody is null).ToList();
             foreach (var body in bodies)
             {
-                if (body.useGravity) body.velocity += gravity * dt;
+                body.velocity += gravity * dt;
                 Vector3 move = body.velocity * dt;
                 body.position += move;
                 foreach (var own in colliders.Where(c => !c.isTrigger && c.attachedRigidbody == body))
@@ -282,8 +267,7 @@ namespace UnityEngine
                 arg = new Collision
                 {
                     collider = other,
-                    contacts = new[] { new ContactPoint { point = (lo + hi) * 0.5f, normal = (x.center - y.center).normalized } },
-                    relativeVelocity = (self.attachedRigidbody?.velocity ?? Vector3.zero) - (other.attachedRigidbody?.velocity ?? Vector3.zero)
+                    contacts = new[] { new ContactPoint { point = (lo + hi) * 0.5f } }
                 };
             }
             if (self.destroyed || other.destroyed) return;

@@ -17,15 +17,12 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public int width { get; }
-        public int height { get; }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture?.name ?? "" };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture?.name ?? "" };
     }
 
     public class Mesh : Object { }
@@ -57,7 +54,6 @@ namespace UnityEngine
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         internal override Object CloneObject() => new Material(this);
     }
@@ -112,7 +108,6 @@ namespace UnityEngine
     {
         [SerializeField] Mesh m_Mesh;
         public Mesh mesh { get => m_Mesh; set => m_Mesh = value; }
-        public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
     }
 
     public class Camera : Behaviour
@@ -129,7 +124,6 @@ namespace UnityEngine
     {
         [SerializeField] float m_Alpha = 1f;
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
-        public bool interactable { get; set; } = true;
     }
 
     public class ParticleSystem : Component
@@ -165,7 +159,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) => triggers.Remove(name);
         public void SetBool(string name, bool value) => parameters[name] = value;
         public void SetFloat(string name, float value) => parameters[name] = value;
-        public void SetInteger(string name, int value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
 

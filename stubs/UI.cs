@@ -72,14 +72,12 @@ namespace UnityEngine.UI
     {
         [SerializeField] Sprite m_Sprite;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public float fillAmount { get; set; } = 1f;
     }
 
     public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public bool IsInteractable() => m_Interactable;
 
         public virtual void Select()
         {
@@ -112,7 +110,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class Slider : Selectable
@@ -123,8 +120,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public float minValue { get => m_MinValue; set => m_MinValue = value; }
-        public float maxValue { get => m_MaxValue; set => m_MaxValue = value; }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public float value
