@@ -50,7 +50,6 @@ public class PlayerFunction_Respawn : AbsPlayerFunction
             // Without the cooldown the kill would fire every frame until the player is moved back
             // above -25.
             cooldown = true;
-            Invoke("RespawnEnable", RESPAWNCOOLDOWN);
         }
     }
 
@@ -95,6 +94,7 @@ public class PlayerFunction_Respawn : AbsPlayerFunction
         rb.isKinematic = false;
         // Enable visuals/whatnot again.
         if (visuals != null) visuals.SetActive(true);
+        Invoke("RespawnEnable", RESPAWNCOOLDOWN);
         myState.CallRespawn();
     }
 

@@ -373,7 +373,7 @@ public class PlayerStateHandler : MonoBehaviour
     {
         PlayerRespawned?.Invoke();
         GameModeManager.SetDeathFlag(myId, false);
-        Invulnerable(myId, DEATHINVULNERABILITY);
+        Invulnerable(-1, DEATHINVULNERABILITY);
     }
 
     public void CallAttack()

@@ -178,10 +178,14 @@ public class PlayerTests
         }
         Assert.Equal(PlayerControlState.Invulnerable, S(0).controlState);
         Near(new Vector3(-4, 1, -4), Pos(0));
+        Assert.Single(Host.LogLines, l => l == "Player 1 killed by nobody");
+        Assert.Single(Host.LogLines, l => l == "Player 1 respawned");
         Host.Run(2.8f);
         Assert.Equal(PlayerControlState.Invulnerable, S(0).controlState);
         Host.Run(0.3f);
         Assert.Equal(PlayerControlState.Regular, S(0).controlState);
+        S(0).Killed();
+        Assert.Equal(2, Host.LogLines.Count(l => l == "Player 1 killed by nobody"));
     }
 
     [Fact]
