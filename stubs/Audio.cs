@@ -41,13 +41,6 @@ namespace UnityEngine
             playing = m_Clip is not null;
         }
 
-        public void Stop()
-        {
-            playing = false;
-            playTime = 0f;
-            oneShots.Clear();
-        }
-
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             if (clip is not null) oneShots.Add((clip, clip.length));

@@ -65,7 +65,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Instantiate(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, true, position, rotation);
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t)
@@ -98,7 +97,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -110,7 +108,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && !isAsset && activeSelfValue &&
             (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
@@ -209,15 +206,12 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         internal int order;
         internal bool awoken, enabledCalled, started;
 
         public bool CompareTag(string t) => gameObject.tag == t;
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
@@ -266,8 +260,6 @@ namespace UnityEngine
         }
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
         public Transform root => parentValue is null ? this : parentValue.root;
@@ -435,7 +427,6 @@ namespace UnityEngine
         public static int sequence, frame, assetDepth, deferDepth;
         static bool inFrame;
         public static double scaledTime, unscaledTime;
-        public static event Action BeforeUpdate;
         public static event Action AfterFrame;
 
         public static bool Deferred => deferDepth > 0;
@@ -697,7 +688,6 @@ namespace UnityEngine
             unscaledTime += FrameLength;
 
             RunStarts();
-            BeforeUpdate?.Invoke();
             if (dt > 0f)
             {
                 ForEachEnabled("FixedUpdate");

@@ -18,7 +18,6 @@ namespace UnityEngine.InputSystem.Utilities
         public ReadOnlyArray(TValue[] array) { this.array = array; }
         public int Count => array?.Length ?? 0;
         public TValue this[int index] => array[index];
-        public TValue[] ToArray() => array is null ? new TValue[0] : (TValue[])array.Clone();
         public IEnumerator<TValue> GetEnumerator() => ((IEnumerable<TValue>)(array ?? new TValue[0])).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public static implicit operator ReadOnlyArray<TValue>(TValue[] array) => new ReadOnlyArray<TValue>(array);
@@ -32,7 +31,6 @@ namespace UnityEngine.InputSystem
         public string name { get; protected set; }
         public InputDevice device { get; protected set; }
         public string path => "/" + device.name + "/" + name;
-        public string displayName => InputControlPath.Humanize(name);
         internal bool isButton;
         internal float buttonValue;
         internal Vector2 vectorValue;
@@ -47,25 +45,21 @@ namespace UnityEngine.InputSystem
 
         internal float Magnitude => isButton ? buttonValue : vectorValue.magnitude;
         internal object Value => isButton ? buttonValue : (object)vectorValue;
-        public bool IsPressed() => Magnitude >= 0.5f;
         public override string ToString() => path;
     }
 
     public class InputDevice : InputControl
     {
-        static int nextId;
         readonly Dictionary<string, InputControl> controls = new Dictionary<string, InputControl>(StringComparer.OrdinalIgnoreCase);
-        public int deviceId { get; }
         public string layout { get; }
         public bool added { get; internal set; }
-        public new string displayName { get; }
+        public string displayName { get; }
 
         internal InputDevice(string layout, string displayName)
         {
             this.layout = layout;
             name = layout;
             device = this;
-            deviceId = ++nextId;
             this.displayName = displayName;
         }
 
@@ -104,7 +98,7 @@ namespace UnityEngine.InputSystem
 
     public static class InputControlPath
     {
-        public enum HumanReadableStringOptions { None = 0, OmitDevice = 2, UseShortNames = 4 }
+        public enum HumanReadableStringOptions { None = 0, OmitDevice = 2 }
 
         internal static string Humanize(string controlName)
         {
@@ -131,10 +125,7 @@ namespace UnityEngine.InputSystem
 
         public static string ToHumanReadableString(string path, HumanReadableStringOptions options = HumanReadableStringOptions.None)
         {
-            var (device, control) = Split(path);
-            string text = Humanize(control);
-            if ((options & HumanReadableStringOptions.OmitDevice) != 0) return text;
-            return text + " [" + device.Trim('<', '>').Replace("*", "Any") + "]";
+            return Humanize(Split(path).control);
         }
 
         /// <summary>Device part: &lt;Layout&gt;, a device name, or *; control part: a name or &lt;button&gt;.</summary>
@@ -150,7 +141,7 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     public struct InputBinding
@@ -205,11 +196,7 @@ namespace UnityEngine.InputSystem
         {
             public InputAction action { get; internal set; }
             public InputControl control { get; internal set; }
-            public InputActionPhase phase { get; internal set; }
             internal object value;
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() => Convert<TValue>(value);
         }
 
@@ -227,7 +214,6 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public InputAction() { }
         public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null, string processors = null, string expectedControlType = null)
         {
             m_Name = name ?? "";
@@ -237,7 +223,6 @@ namespace UnityEngine.InputSystem
 
         public string name => m_Name;
         public InputActionType type => m_Type;
-        public InputActionMap actionMap => map;
         public bool enabled => isEnabled;
         public ReadOnlyArray<InputBinding> bindings => m_Bindings.ToArray();
 
@@ -262,7 +247,6 @@ namespace UnityEngine.InputSystem
 
         public void Dispose() => Disable();
 
-        public TValue ReadValue<TValue>() => Convert<TValue>(currentValue ?? Zero());
         public bool IsPressed() => isEnabled && Magnitude(currentValue) >= 0.5f;
         public bool WasPerformedThisFrame() => performedFrame == Time.frameCount;
 
@@ -368,7 +352,7 @@ namespace UnityEngine.InputSystem
         void Fire(Action<CallbackContext> callbacks, InputActionPhase newPhase, InputControl control, object value)
         {
             phase = newPhase;
-            var ctx = new CallbackContext { action = this, control = control, phase = newPhase, value = value };
+            var ctx = new CallbackContext { action = this, control = control, value = value };
             if (callbacks is null) return;
             foreach (Action<CallbackContext> cb in callbacks.GetInvocationList())
             {
@@ -429,9 +413,6 @@ namespace UnityEngine.InputSystem
             Action<RebindingOperation> onComplete;
             readonly int bindingIndex;
             public InputAction action { get; }
-            public InputControl selectedControl { get; private set; }
-            public bool completed { get; private set; }
-            public bool started { get; private set; }
 
             internal RebindingOperation(InputAction action, int bindingIndex)
             {
@@ -446,7 +427,6 @@ namespace UnityEngine.InputSystem
             public RebindingOperation Start()
             {
                 if (action.enabled) throw new InvalidOperationException("Cannot rebind action '" + action.name + "' while it is enabled");
-                started = true;
                 InputSystem.rebinds.Add(this);
                 return this;
             }
@@ -463,10 +443,8 @@ namespace UnityEngine.InputSystem
                 if (matchPaths.Count > 0 && !matchPaths.Any(p => PathMatchesDevice(p, control))) return false;
                 if (excluded.Any(p => PathMatchesDevice(p, control))) return false;
                 InputSystem.rebinds.Remove(this);
-                selectedControl = control;
                 string path = control.path;
                 if (bindingIndex >= 0) action.ApplyBindingOverride(bindingIndex, path);
-                completed = true;
                 onComplete?.Invoke(this);
                 return true;
             }
@@ -474,18 +452,15 @@ namespace UnityEngine.InputSystem
     }
 
     [Serializable]
-    public class InputActionMap : IDisposable
+    public class InputActionMap
     {
         [SerializeField] internal string m_Name = "";
         internal List<InputAction> m_Actions = new List<InputAction>();
         internal InputActionAsset asset;
 
-        public InputActionMap() { }
         public InputActionMap(string name) { m_Name = name; }
 
         public string name => m_Name;
-        public ReadOnlyArray<InputAction> actions => m_Actions.ToArray();
-        public bool enabled => m_Actions.Any(a => a.enabled);
 
         public InputAction FindAction(string actionName, bool throwIfNotFound = false)
         {
@@ -503,7 +478,6 @@ namespace UnityEngine.InputSystem
 
         public void Enable() { foreach (var a in m_Actions) a.Enable(); }
         public void Disable() { foreach (var a in m_Actions) a.Disable(); }
-        public void Dispose() => Disable();
     }
 
     public struct InputControlScheme
@@ -531,7 +505,6 @@ namespace UnityEngine.InputSystem
         internal List<InputActionMap> m_Maps = new List<InputActionMap>();
         internal InputControlScheme[] m_Schemes = new InputControlScheme[0];
 
-        public ReadOnlyArray<InputActionMap> actionMaps => m_Maps.ToArray();
         public ReadOnlyArray<InputControlScheme> controlSchemes => m_Schemes;
         public ReadOnlyArray<InputDevice>? devices { get; set; }
         public InputBinding? bindingMask { get; set; }
@@ -567,7 +540,6 @@ namespace UnityEngine.InputSystem
             return a;
         }
 
-        public void Enable() { foreach (var m in m_Maps) m.Enable(); }
         public void Disable() { foreach (var m in m_Maps) m.Disable(); }
 
         /// <summary>A copy has the same maps, actions, bindings and schemes; overrides, devices and mask stay behind.</summary>
@@ -675,7 +647,6 @@ namespace UnityEngine.InputSystem
         public bool hasMissingRequiredDevices => lost.Count > 0;
         public InputSystemUIInputModule uiInputModule { get => m_UIInputModule; set => m_UIInputModule = value; }
         public string defaultControlScheme { get => m_DefaultControlScheme; set => m_DefaultControlScheme = value; }
-        public string defaultActionMap { get => m_DefaultActionMap; set => m_DefaultActionMap = value; }
 
         public InputActionAsset actions
         {
@@ -842,14 +813,12 @@ namespace UnityEngine.InputSystem
 
         [SerializeField] GameObject m_PlayerPrefab;
         [SerializeField] int m_MaxPlayerCount = -1;
-        [SerializeField] bool m_AllowJoining = true;
         [SerializeField] PlayerJoinedEvent m_PlayerJoinedEvent = new PlayerJoinedEvent();
         [SerializeField] PlayerLeftEvent m_PlayerLeftEvent = new PlayerLeftEvent();
 
         public GameObject playerPrefab { get => m_PlayerPrefab; set => m_PlayerPrefab = value; }
         public int maxPlayerCount { get => m_MaxPlayerCount; set => m_MaxPlayerCount = value; }
         public int playerCount => PlayerInput.all.Count;
-        public bool joiningEnabled => m_AllowJoining;
         public PlayerJoinedEvent playerJoinedEvent => m_PlayerJoinedEvent;
         public PlayerLeftEvent playerLeftEvent => m_PlayerLeftEvent;
 
@@ -863,8 +832,8 @@ namespace UnityEngine.InputSystem
             if (instance == this) instance = null;
         }
 
-        public void EnableJoining() => m_AllowJoining = true;
-        public void DisableJoining() => m_AllowJoining = false;
+        public void EnableJoining() { }
+        public void DisableJoining() { }
 
         bool CanJoin()
         {
@@ -880,9 +849,6 @@ namespace UnityEngine.InputSystem
             }
             return true;
         }
-
-        public PlayerInput JoinPlayer(int playerIndex = -1, int splitScreenIndex = -1, string controlScheme = null, InputDevice pairWithDevice = null) =>
-            JoinPlayer(playerIndex, splitScreenIndex, controlScheme, pairWithDevice is null ? null : new[] { pairWithDevice });
 
         public PlayerInput JoinPlayer(int playerIndex = -1, int splitScreenIndex = -1, string controlScheme = null, params InputDevice[] pairWithDevices)
         {
@@ -935,8 +901,5 @@ namespace UnityEngine.InputSystem.UI
         }
     }
 
-    public class MultiplayerEventSystem : EventSystems.EventSystem
-    {
-        public GameObject playerRoot;
-    }
+    public class MultiplayerEventSystem : EventSystems.EventSystem { }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
 
     public class PhysicMaterial : Object
     {
-        public PhysicMaterial() { }
         public PhysicMaterial(string name) { this.name = name; }
     }
 
@@ -25,7 +24,6 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public PhysicMaterial material { get => m_Material; set => m_Material = value; }
-        public PhysicMaterial sharedMaterial { get => m_Material; set => m_Material = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
@@ -34,12 +32,10 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        [SerializeField] Vector3 m_Center;
         [SerializeField] Vector3 m_Size = Vector3.one;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public Vector3 size { get => m_Size; set => m_Size = value; }
         /// <summary>Axis-aligned at the object's world position; rotation and scale are not applied.</summary>
-        public override Bounds bounds => new Bounds(transform.position + m_Center, m_Size);
+        public override Bounds bounds => new Bounds(transform.position, m_Size);
     }
 
     public class Rigidbody : Component
@@ -82,7 +78,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider.attachedRigidbody;
         /// <summary>The other body's object when it has a rigidbody, else the other collider's object.</summary>
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
-        public Transform transform => gameObject.transform;
         public ContactPoint[] contacts { get; internal set; }
     }
 

@@ -60,11 +60,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = new Material[0];
         bool instanced;
-
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 
         /// <summary>As in Unity, reading material or materials gives this renderer its own copies first.</summary>
         public Material material

@@ -43,7 +43,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
@@ -53,7 +52,6 @@ namespace TMPro
         [SerializeField] int m_Value;
         public DropdownEvent onValueChanged = new DropdownEvent();
 
-        public List<OptionData> options { get => m_Options; set => m_Options = value; }
 
         /// <summary>A new value is clamped into the options; with no options it is ignored.</summary>
         public int value
