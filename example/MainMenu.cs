@@ -22,12 +22,6 @@ public static partial class Game
 
     static void BuildMainMenu()
     {
-        // The volumes a player saved in an earlier run, as the preferences file would hold them.
-        if (!PlayerPrefs.HasKey(AudioManager.MUSIC_KEY))
-        {
-            PlayerPrefs.SetFloat(AudioManager.MUSIC_KEY, 0.5f);
-            PlayerPrefs.SetFloat(AudioManager.SFX_KEY, 0.8f);
-        }
         var camera = Obj("Main Camera", null, 0, 0, -10);
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();

@@ -399,7 +399,6 @@ namespace UnityEngine
         internal static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static void SetFloat(string key, float value) => values[key] = value;
-        public static bool HasKey(string key) => values.ContainsKey(key);
     }
 
     public static class Resources

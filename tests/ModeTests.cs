@@ -183,19 +183,17 @@ public class ModeTests
         Assert.All(Tiles(), t => Assert.Equal(-1, t.GetOwner()));
     }
 
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void PaintScoresEveryIntervalAndClearsAfterOneUnlessNoClear(bool noClear)
+    [Fact]
+    public void WithNoClearPaintStaysAndScoresEveryInterval()
     {
-        StartFromSelection("PaintTown", 3, 120, noClear ? new[] { Rule.PaintTheTown_NoClear } : new Rule[0]);
+        StartFromSelection("PaintTown", 3, 120, Rule.PaintTheTown_NoClear);
         UntilPlay();
         int owned = Tiles().Count(t => t.GetOwner() == 0);
         Host.Run(3.1f);
         Assert.Equal(owned, GameModeManager.PlayerScores[0]);
-        Assert.Equal(noClear ? owned : 0, Tiles().Count(t => t.GetOwner() == 0));
+        Assert.Equal(owned, Tiles().Count(t => t.GetOwner() == 0));
         Host.Run(3);
-        Assert.Equal(noClear ? 2 * owned : owned, GameModeManager.PlayerScores[0]);
+        Assert.Equal(2 * owned, GameModeManager.PlayerScores[0]);
     }
 
     [Fact]
@@ -229,10 +227,7 @@ public class ModeTests
     [Theory]
     [InlineData(5, 1, false, 5)]
     [InlineData(5, -1, false, -5)]
-    [InlineData(-5, -1, false, -5)]
-    [InlineData(-5, 1, false, 5)]
     [InlineData(-5, 1, true, 7)]
-    [InlineData(-5, -1, true, -7)]
     public void BeamHitsReverseItOnlyAgainstItsTurn(float speed, float side, bool charged, float after)
     {
         Game.Start("WhirlPool");

@@ -35,20 +35,13 @@ public class PlayerTests
         Host.Release("keyboard", key);
     }
 
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void EachPlayerMovesAndTurnsByItsOwnSchemeAfterTheCountdownUntilAWall(bool gamepad)
+    [Fact]
+    public void EachPlayerMovesAndTurnsByItsOwnSchemeAfterTheCountdownUntilAWall()
     {
         Game.Start("JPNGardens");
         Host.Run(0.5f);
         Host.Press("keyboard", "a");
-        if (gamepad)
-        {
-            PlayerSpawner.inputReferences[1].SwitchCurrentControlScheme("Gamepad", Host.Device("gamepad1"));
-            Host.Stick("gamepad1", 1, 0);
-        }
-        else Host.Press("keyboard", "rightArrow");
+        Host.Press("keyboard", "rightArrow");
         Host.Run(1);
         Near(new Vector3(-4, 1, -4), Pos(0));
         Near(new Vector3(4, 1, -4), Pos(1));

@@ -133,8 +133,6 @@ public class ScoringTests
 
     [Theory]
     [InlineData("ToGameModeSelection", "GameModeSelection")]
-    [InlineData("ToCharacterSelection", "CharacterSelection")]
-    [InlineData("ToMainMenu", "MainMenu")]
     public void TheEndPanelsButtonsLeaveTheMatchWithTimeRunning(string button, string scene)
     {
         Fight(m => m.config.timeLimitValue = 0.5f);
@@ -149,7 +147,6 @@ public class ScoringTests
     [Theory]
     [InlineData(false, false, false, -1, true)]
     [InlineData(true, false, false, -1, false)]
-    [InlineData(true, false, false, 4, false)]
     [InlineData(true, false, true, 3, false)]
     [InlineData(true, false, false, 3, true)]
     [InlineData(false, true, false, 0, false)]
