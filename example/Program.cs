@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -71,7 +72,7 @@ public static class Program
     static string At(GameObject go) => FormattableString.Invariant($"({go.transform.position.x:F2}, {go.transform.position.y:F2}, {go.transform.position.z:F2})");
 
     /// <summary>
-    /// The active scene; every active text (a marker's with its position), slider, image and camera;
+    /// The active scene; every active text (a marker's with its position), slider, button, toggle, dropdown, input field, image and camera;
     /// each player's position, control state, last animator trigger and footstep; the sounds playing.
     /// </summary>
     public static void Show(TextWriter output)
@@ -87,6 +88,11 @@ public static class Program
             if (slider != null) output.WriteLine(FormattableString.Invariant($"  {go.name}: slider {slider.value:F2}"));
             if (image != null) output.WriteLine("  " + go.name + ": image " + (image.sprite != null ? image.sprite.name : "none"));
             if (camera != null) output.WriteLine(FormattableString.Invariant($"  {go.name}: at {At(go)}, field of view {camera.fieldOfView:F1}"));
+            if (go.GetComponent<Button>() != null) output.WriteLine("  " + go.name + ": button");
+            if (go.GetComponent<Toggle>() is Toggle toggle) output.WriteLine("  " + go.name + ": toggle " + (toggle.isOn ? "on" : "off"));
+            if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown)
+                output.WriteLine("  " + go.name + ": dropdown " + dropdown.value + " (" + Host.Get<List<TMP_Dropdown.OptionData>>(dropdown, "m_Options").ElementAtOrDefault(dropdown.value)?.text + ")");
+            if (go.GetComponent<TMP_InputField>() is TMP_InputField input) output.WriteLine("  " + go.name + ": input " + input.text);
         }
         foreach (var go in Host.Objects.Where(o => o.activeInHierarchy))
         {
