@@ -44,8 +44,6 @@ public class PlayerAbility_Attacking : AbsPlayerAbility
 
     void Awake()
     {
-        LevelChanger.DeloadingLevel += ReleaseEvents;
-
         attackStartTimer = 0f;
         LinkEvents();
 
@@ -139,7 +137,13 @@ public class PlayerAbility_Attacking : AbsPlayerAbility
         // A zero start time means no press is being timed, either a release without a press or one
         // after an interruption.
         if (attackStartTimer == 0) return;
-        if (currentState.controlState == PlayerControlState.Stunned) return;
+        if (currentState.controlState == PlayerControlState.Stunned)
+        {
+            // A stun ends the timed press with no swing.
+            currentState.isAttacking = false;
+            attackStartTimer = 0;
+            return;
+        }
 
         // Hold time picks the attack. At 1.1 s or more it is a charged swing, at 0.5 s or less a
         // tap swing. In between, e.g. 0.8 s, there is no swing and only isAttacking clears.
@@ -242,7 +246,8 @@ public class PlayerAbility_Attacking : AbsPlayerAbility
     void InterruptAttacking(int caller, int instigator, float knockback)
     {
         // Clearing the start time first makes AttackEnded skip both swings, so a hit cancels a
-        // timed attack.
+        // timed attack, and a press still held stops counting as an attack.
+        if (attackTimerOn) currentState.isAttacking = false;
         attackStartTimer = 0f;
 
         AttackEnded();

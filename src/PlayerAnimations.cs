@@ -216,6 +216,16 @@ public class PlayerAnimations : MonoBehaviour
         GameModeManager.GameEnd -= GameOver;
     }
 
+    private void OnEnable()
+    {
+        // Deactivation stops the PlayMe coroutines, so the sounds still listed are watched again
+        // when this object comes back.
+        foreach (GameObject sound in currentSounds.ToArray())
+        {
+            StartCoroutine(PlayMe(sound.GetComponent<AudioSource>(), sound));
+        }
+    }
+
     // Update is called once per frame
     void Update()
     {

@@ -325,11 +325,15 @@ public class PlayerStateHandler : MonoBehaviour
     const float DEATHINVULNERABILITY = 3f;
 
     /// <summary>
-    /// No state guard, so a kill always applies. The death flag is set after the events fire.
+    /// No state guard, so a kill always applies. Queued requests and a pending end of
+    /// invulnerability are dropped, so neither revives the player before the respawn. The death
+    /// flag is set after the events fire.
     /// </summary>
     public void Killed(int instigator = -1, bool wasAttacked = false)
     {
         controlState = PlayerControlState.Killed;
+        requestedControlChanges.Clear();
+        CancelInvoke("ReleaseInvulnerable");
 
         if (instigator != -1)
         {

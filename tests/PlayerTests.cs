@@ -128,6 +128,26 @@ public class PlayerTests
     }
 
     [Fact]
+    public void AHitOrAStunDuringAHeldAttackEndsItSoThePlayerJumpsAgain()
+    {
+        Play();
+        Host.Press("keyboard", "f");
+        Host.Run(0.2f);
+        S(0).Hitted(1);
+        Host.Release("keyboard", "f");
+        Host.Run(0.35f);
+        Press("space", 0.1f);
+        Assert.True(Pos(0).y > 1.2f, "jumped: " + Pos(0));
+
+        Host.Run(1.5f);
+        Host.Press("keyboard", "f");
+        Host.Run(0.2f);
+        S(0).Stunned(1);
+        Host.Release("keyboard", "f");
+        Assert.False(S(0).isAttacking);
+    }
+
+    [Fact]
     public void HeadStompStunsForTheStomperAndAGoalZoneSetsOnGoal()
     {
         Game.Start("JPNGardens");
@@ -217,7 +237,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void DueRequestsApplyUnlessAHigherOneIsQueuedAndNeverEndInvulnerability()
+    public void DueRequestsApplyUnlessAHigherOneIsQueuedNeverEndInvulnerabilityAndDieWithAKill()
     {
         var s = Spawned();
         s.Hitted(1);
@@ -243,6 +263,15 @@ public class PlayerTests
         Assert.Equal(PlayerControlState.Invulnerable, s.controlState);
         Host.Run(0.4f);
         Assert.Equal(PlayerControlState.Regular, s.controlState);
+
+        s.Hitted(1);
+        s.Killed();
+        Host.Run(0.35f);
+        Assert.Equal(PlayerControlState.Killed, s.controlState);
+        Host.Run(1.2f);
+        s.Killed();
+        Host.Run(3.2f);
+        Assert.Equal(PlayerControlState.Invulnerable, s.controlState);
     }
 
     [Fact]
