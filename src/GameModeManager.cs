@@ -109,6 +109,7 @@ public class GameModeManager : MonoBehaviour
     public Timer timeComponent;
     bool gameEnded = false;
     bool scoreBreakOnZero = false;
+    GameModeConfiguration? sceneConfig;
     /// <summary>
     /// Config is read first because it resets static rules and gravity and fills the limits used
     /// below. Each setting call subscribes ScoreCheck again.
@@ -116,6 +117,7 @@ public class GameModeManager : MonoBehaviour
     public void SetUpGame(GameObject[] players, bool unset = false){
         ModifyGameBasedOnConfig();
         gameDifficulty = 1;
+        scoreBreakOnZero = false;
         if(unset == false){
             ScoreUpdate += ScoreCheck;
         }
@@ -160,10 +162,14 @@ public class GameModeManager : MonoBehaviour
             ScoreUpdate = null;
     }
     void ModifyGameBasedOnConfig(){
-        // Rule flags and gravity are reset before applying the config so a previous match's
-        // settings do not carry over.
+        // Rule flags, gravity, the scoring sets and the speed are reset before applying the config
+        // so a previous match's settings do not carry over; the last two come from the config as
+        // the first call found it.
         gameRule_doubleSpeed = false; gameRule_lowGravity = false; gameRule_noStun = false; gameRule_stunKills = false;
         Physics.gravity = Vector3.down * 9.81f;
+        sceneConfig ??= config;
+        config.actionsToModifyScoreOn = (GameModeScoringSet[])sceneConfig.Value.actionsToModifyScoreOn.Clone();
+        config.playerConfig.movementMult = sceneConfig.Value.playerConfig.movementMult;
         if(ConfigManager.instance == null){
             return;
         }
