@@ -45,8 +45,7 @@ public class ItemSpawner: MonoBehaviour
 
     private void OnDestroy()
     {
-        // This clears the goals of every spawner, not only this one's.
-        completionGoals.Clear();
+        completionGoals.Remove(completionGoalIndex);
     }
 
     private void ActivateSpawner(SpawnerLogic spawn, bool activationForce = false)

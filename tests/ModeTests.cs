@@ -272,7 +272,7 @@ public class ModeTests
 
     /// <summary>
     /// Both spawners serve one completion goal; nothing in the level removes items, so the test
-    /// removes them as a level's own pickups would.
+    /// removes them as a level's own pickups would. Another spawner going meanwhile leaves the goal.
     /// </summary>
     [Theory]
     [InlineData(false)]
@@ -282,6 +282,7 @@ public class ModeTests
         Game.Start("PaintTown");
         var banner = GameObject.Find("HUD").transform.Find("Banner").gameObject;
         Host.Run(3);
+        Object.Destroy(new GameObject("SpareSpawner").AddComponent<ItemSpawner>());
         if (gongHit)
         {
             Hold(1.5f, "a");
