@@ -361,8 +361,9 @@ public class UIHandlerScript : MonoBehaviour
 
     private void OnDestroy()
     {
-        // The static events hold references to this instance, so they must be removed here; the
-        // GameModeManager events from Start are not removed.
+        // The static events hold references to this instance, so they must be removed here;
+        // GameModeManager's OnDestroy clears ScoreUpdate.
+        GameModeManager.StunUpdate -= UpdateStunned;
         PlayerInputReceiver.PlayerLostControl -= PauseGameDueToLossOfControl;
         PlayerInputReceiver.PlayerRegainedControl -= UpdatePause;
         PlayerInputReceiver.PlayerPauses -= PlayerWishesPause;
