@@ -85,6 +85,10 @@ public class ScoringTests
         Host.Plug("keyboard");
         Host.Frame();
         Assert.Contains("Player 1: Connected\nPlayer 2: Connected", Text("PauseInfo"));
+
+        Game.Start("JPNGardens");
+        Host.Frame();
+        Assert.DoesNotContain(Manager.StunUpdate.GetInvocationList(), d => d.Target is UnityEngine.Object o && o == null);
     }
 
     [Fact]
@@ -176,6 +180,27 @@ public class ScoringTests
         Assert.Equal(new[] { 7, -4, 0, 0 }, Manager.PlayerScores);
         State(1).Stunned(0);
         Assert.Equal(new[] { 8, -4, 1, 1 }, Manager.PlayerScores);
+    }
+
+    /// <summary>A later match set up on the same manager keeps no reversed limit, speed or zeroed hit scores of the one before.</summary>
+    [Fact]
+    public void ALaterMatchOnTheSameManagerKeepsNoRuleOfTheOneBefore()
+    {
+        Fight();
+        var m = GameObject.Find("PlayerInputManager").GetComponent<Manager>();
+        var rules = new GameModeConfiguration { playingLimit = Manager.GameModeLimit.ScoreLimited, scoreLimit = 10 };
+        new GameObject("ConfigManager").AddComponent<ConfigManager>().gameRules = rules;
+        rules.rulesForManager.Add(GameModeConfiguration.AdditionalRules.FastBoys);
+        m.config.useReversedScoreLimit = true;
+        m.SetUpGame(PlayerSpawner.players);
+        rules.rulesForManager.Clear();
+        rules.rulesForGamemodes.Add(GameModeConfiguration.AdditionalGameModeSpecificRules.Battle_ScoreHitsAsWell);
+        m.config.useReversedScoreLimit = false;
+        m.SetUpGame(PlayerSpawner.players);
+        Manager.AddScore(0, 1);
+        Assert.True(Timer.gameActive);
+        Assert.Equal(1f, PlayerSpawner.players[0].GetComponent<PlayerInputReceiver>().abilities.movementMult);
+        Assert.Equal(10, m.config.actionsToModifyScoreOn[0].scoreToGainByInstigator);
     }
 
     [Fact]
