@@ -111,6 +111,7 @@ public class PaintableSurface : MonoBehaviour, IPaintable
         }
     }
     void OnDestroy(){
+        GameModeManager.GameEnd -= Stop;
         lockCalls = false;
     }
 }

@@ -90,7 +90,7 @@ public class PlayerSpawner : MonoBehaviour
                 retries++;
                 continue;
             }
-            else if(retries >= 200)
+            else if(inputInstance == null)
             {
                 throw new Exception(string.Format("FATAL!, Could not join player {0}, the object never loaded.", (i+1)));
             }
@@ -148,7 +148,7 @@ public class PlayerSpawner : MonoBehaviour
                 retries++;
                 continue;
             }
-            else if (retries >= 200)
+            else if (inputInstance == null)
             {
                 throw new Exception(string.Format("FATAL!, Could not join player {0}, the object never loaded.", (i + 1)));
             }
