@@ -50,11 +50,12 @@ public class LoadingManager : MonoBehaviour
     private IEnumerator LoadingScreenRoutine()
     {
         AsyncOperation op = SceneManager.LoadSceneAsync(targetScene);
+        op.allowSceneActivation = false;
         float elapsedLoadTime = 0;
 
         // Time spent loading counts toward the minimum, so the second loop only fills whatever
-        // time remains.
-        while (!op.isDone)
+        // time remains. With activation held, progress stops at 0.9 and isDone stays false.
+        while (op.progress < 0.9f)
         {
             // deltaTime is scaled, so with timeScale 0 the minimum load time would never be
             // reached.
@@ -62,12 +63,13 @@ public class LoadingManager : MonoBehaviour
             yield return null;
         }
 
-        // With minLoadTime 2 and a load of 0.5 seconds, this waits about 1.5 more seconds, which
-        // happens after the new scene is already active.
+        // With minLoadTime 2 and a load of 0.5 seconds, this waits about 1.5 more seconds before
+        // the new scene is let in.
         while (elapsedLoadTime < minLoadTime)
         {
             elapsedLoadTime += Time.deltaTime;
             yield return null;
         }
+        op.allowSceneActivation = true;
     }
 }

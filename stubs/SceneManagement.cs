@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement: SceneManager, Scene and AsyncOperation. A load runs at
-// the end of the frame: every object not kept by DontDestroyOnLoad goes, and the scene that the host
-// registered under that name is built.
+// the end of the frame once its activation is allowed: every object not kept by DontDestroyOnLoad
+// goes, and the scene that the host registered under that name is built.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +15,9 @@ namespace UnityEngine.SceneManagement
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
+        public float progress { get; internal set; }
+        /// <summary>While false the load waits at progress 0.9, not yet done (LoadingManager).</summary>
+        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class SceneManager
@@ -68,11 +71,17 @@ namespace UnityEngine.SceneManagement
             while (pending.Count > 0)
             {
                 var (sceneName, op) = pending[0];
+                if (!op.allowSceneActivation)
+                {
+                    op.progress = 0.9f;
+                    return;
+                }
                 pending.RemoveAt(0);
                 foreach (var go in Engine.objects.Where(o => !o.isAsset && !o.destroyed && o.transform.parent is null && !o.keptOnLoad).ToList())
                     Engine.DestroyNow(go);
                 activeName = sceneName;
                 Engine.BuildDeferred(registered[sceneName]);
+                op.progress = 1f;
                 op.isDone = true;
                 Debug.Log("Scene loaded: " + sceneName);
             }

@@ -160,7 +160,7 @@ public class MainMenuTests
         Game.Start("MainMenu");
         var loading = LoadingManager.instance;
         Host.Click("PlayButton");
-        Host.Run(0.9f);
+        Host.Run(2.9f);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Host.Run(0.2f);
         Assert.Equal("CharacterSelection", SceneManager.GetActiveScene().name);
