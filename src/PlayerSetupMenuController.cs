@@ -369,11 +369,12 @@ public class PlayerSetupMenuController : MonoBehaviour
         return returner;
     }
     /// <summary>
-    /// Clears this panel's subscribers and returns its keyboard scheme and count to the shared
-    /// pool.
+    /// Clears this panel's subscribers, leaves the static index event and returns its keyboard
+    /// scheme and count to the shared pool.
     /// </summary>
     private void OnDestroy()
     {
+        NewControlFound.PlayerIndexesChanged -= RecheckIndexes;
         ChangeCharacterPreview = null;
         ChangeSkinPreview = null;
         AddNewCharacterPreview = null;

@@ -126,6 +126,8 @@ public class LobbyTests
 
         Click("Leave#2");
         Host.Run(0.1f);
+        var indexesChanged = (System.Delegate)typeof(NewControlFound).GetField("PlayerIndexesChanged", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        Assert.DoesNotContain(indexesChanged.GetInvocationList(), d => d.Target is Object o && o == null);
         Assert.Equal(new[] { "Keyboard&Mouse", "Gamepad", "Keyboard&MouseLeft2" }, Schemes());
         Assert.Equal(new[] { 0, 1, 2 }, ConfigManager.instance.playerConfigs.Select(c => c.PlayerIndex));
         Assert.Equal(new[] { "Player1", "Player2", "Player3" }, Texts("Title"));
