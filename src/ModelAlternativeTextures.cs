@@ -67,8 +67,8 @@ public class ModelAlternativeTextures : MonoBehaviour
                     priority = -1;
             }
                     
-            // The name comparison ignores case.
-            if (alternativeSkins[i].chosenAsAnEasterEggWithName.ToLower() == chosenName.ToLower())
+            // The name comparison ignores case; an empty easter-egg name matches no name.
+            if (alternativeSkins[i].chosenAsAnEasterEggWithName != "" && alternativeSkins[i].chosenAsAnEasterEggWithName.ToLower() == chosenName.ToLower())
             {
                 TentativelyReserve(i, 5);
             } 
@@ -113,8 +113,9 @@ public class ModelAlternativeTextures : MonoBehaviour
             else
             { }
         
-        // The reservation is recorded only once a renderer has been found.
-        costumesReserved.Add(costume);
+        // The reservation is recorded only once a renderer has been found, and once per object.
+        if (!costumesReserved.Contains(costume))
+            costumesReserved.Add(costume);
         ApplySkin();
     }
 
@@ -230,6 +231,8 @@ public class ModelAlternativeTextures : MonoBehaviour
             }
         }
         
+        // A claimed slot is freed rather than moved, since a preview reserves nothing.
+        costumesReserved.Remove(costume);
         costume.costumeSlot = idOfCurrent;
         
         if(meshRenderer == null)

@@ -153,10 +153,16 @@ public class LobbyTests
         Assert.Equal("HumanGuy_Costume0", Costume(Claim("HumanGuy", 1, "Bob")));
         Assert.Equal("HumanGuy_Costume3", Costume(Claim("HumanGuy", 0, Game.EasterEggName.ToUpper())));
         Assert.Equal("RedPanda_Costume1", Costume(Claim("RedPanda", 1, "Cy")));
+        Assert.Equal("RedPanda_Costume0", Costume(Claim("RedPanda", 0, "")));
         Assert.Equal("HumanGuy_Costume2", Costume(Claim("HumanGuy", 1, "Dee")));
         Assert.Null(Costume(Claim("HumanGuy", 0, Game.EasterEggName)));
         Object.Destroy(ann.gameObject);
         Host.Frame();
-        Assert.Equal("HumanGuy_Costume1", Costume(Claim("HumanGuy", 0, "Eve")));
+        var eve = Claim("HumanGuy", 0, "Eve");
+        Assert.Equal("HumanGuy_Costume1", Costume(eve));
+        eve.ClaimingSkin(0, "Eve");
+        Object.Destroy(eve.gameObject);
+        Host.Frame();
+        Assert.Equal("HumanGuy_Costume1", Costume(Claim("HumanGuy", 0, "Fay")));
     }
 }
