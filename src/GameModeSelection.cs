@@ -189,6 +189,7 @@ public class GameModeSelection : MonoBehaviour
         timeDropdown.dropdown.ClearOptions();
         timeDropdown.dropdown.AddOptions(GameModeConfiguration.selectableTimeLimits);
         //Allow Gamemode-specific options
+        spacerReplacedByExtraRule.SetActive(true);
         for(int i = 0; i<selectionsPerMode.Length; i++){
             selectionsPerMode[i].dropdown.ClearOptions();
             if(selectionsPerMode[i].modeToUse == choices[chosenMode].GameModeName){
@@ -201,7 +202,6 @@ public class GameModeSelection : MonoBehaviour
                 }
             }else{
                 selectionsPerMode[i].module.SetActive(false);
-                spacerReplacedByExtraRule.SetActive(true);
             }
         }
         selection.text = $"> {choices[chosenMode].GameModeName} > Map: {choices[chosenMode].LevelName}";

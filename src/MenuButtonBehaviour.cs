@@ -76,7 +76,7 @@ public class MenuButtonBehaviour : MonoBehaviour
         if (animator.GetCurrentAnimatorStateInfo(0).loop)
             animator.SetTrigger(animTrigger);
 
-        while (animator.GetCurrentAnimatorStateInfo(0).length > animator.GetCurrentAnimatorStateInfo(0).normalizedTime)
+        while (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1)
         {
             yield return null;
         }
