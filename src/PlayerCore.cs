@@ -13,7 +13,7 @@ public class PlayerCore : MonoBehaviour
 
     public float fallMultiplier = 2.5f;
     public float lowJumpMultiplier = 2f;
-    private float positionY;
+    private float velocityY;
     [SerializeField] PlayerStateHandler currentState;
     [SerializeField] Rigidbody myRb;
 
@@ -101,9 +101,9 @@ public class PlayerCore : MonoBehaviour
     /// </summary>
     public void GravityCheck()
     {
-        positionY = myRb.velocity.y;
+        velocityY = myRb.velocity.y;
 
-        if (positionY < 0)                  // When jumping (upwards) the velocity.y is larger than 0, when falling
+        if (velocityY < 0)                  // When jumping (upwards) the velocity.y is larger than 0, when falling
                                             // Velocity is less than 0. This if statment checks when the velocity is less than
                                             // zero indicating the player is falling.
         {
@@ -111,7 +111,7 @@ public class PlayerCore : MonoBehaviour
             // fall accelerates at about -24.5 in total instead of -9.81.
             myRb.velocity += Vector3.up * Physics.gravity.y * (fallMultiplier - 1) * Time.deltaTime;
         }
-        else if (positionY > 0 && !jumpAction.IsPressed())  // True when player is moving upward and is not holding jump.
+        else if (velocityY > 0 && !jumpAction.IsPressed())  // True when player is moving upward and is not holding jump.
         {
             myRb.velocity += Vector3.up * Physics.gravity.y * (lowJumpMultiplier - 1) * Time.deltaTime;
         }
