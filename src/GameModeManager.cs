@@ -63,7 +63,7 @@ public class GameModeManager : MonoBehaviour
                 return false;
                 }
             }
-            if(requiresInstigator && (idOfInstigator < 0 || idOfInstigator >= 4 )){
+            if(requiresInstigator && (idOfInstigator < 0 || idOfInstigator >= PLAYERLIMIT )){
                 return false;
             }
             if(requiresNoInstigator){
@@ -86,8 +86,8 @@ public class GameModeManager : MonoBehaviour
             // Counts all four slots, so a slot never marked dead counts as alive; with this flag
             // off the rule always fires.
             if(requireAllButOnePlayerAlive){
-                int howManyAlive = 4;
-                for(int i = 0; i<4; i++){
+                int howManyAlive = PLAYERLIMIT;
+                for(int i = 0; i<PLAYERLIMIT; i++){
                     howManyAlive -= StunValues[i].isDead == true ? 1 : 0;
                 }
                 Debug.Log("Players Remaining: " + (howManyAlive.ToString()));
@@ -270,15 +270,15 @@ public class GameModeManager : MonoBehaviour
             float multiplier = scoreChangeRule.multiplyWithGameDifficulty ? gameDifficulty : 1;
             if(scoreChangeRule.actionToScoreOn == controlledRule && scoreChangeRule.requirements.MatchesRules(idOfCaller, idOfInstigator, config.gameEndingLimit)){
                 //Caller
-                if((0 <= idOfCaller) && (idOfCaller < 4)){
+                if((0 <= idOfCaller) && (idOfCaller < PLAYERLIMIT)){
                     PlayerScores[idOfCaller] += Mathf.CeilToInt(scoreChangeRule.scoreToGainByCaller * multiplier);
                 }
                 //Instigator
-                if((0 <= idOfInstigator) && (idOfInstigator < 4)){
+                if((0 <= idOfInstigator) && (idOfInstigator < PLAYERLIMIT)){
                 PlayerScores[idOfInstigator] += Mathf.CeilToInt(scoreChangeRule.scoreToGainByInstigator * multiplier);
                 }
                 //General Players    
-                for(int j = 0; j<4; j++){
+                for(int j = 0; j<PLAYERLIMIT; j++){
                     // Only the caller is excluded, so the instigator can receive the general grant
                     // too; dead players get it only when onlyIfAlive is false.
                     if(j != idOfCaller){
