@@ -246,7 +246,7 @@ public class PlayerAnimations : MonoBehaviour
         animationSet.SetTrigger(animNames.varForHitOnPlayer);
 
         // Knockback of 45 or more plays the strong hit sound.
-        if (value >= 45f)
+        if (value >= WeaponColliderScript.CHARGEDSTUNDAMAGE)
         {
             PlayPlayerSound(animSounds.onHitStrong);
         }
