@@ -161,7 +161,7 @@ public class PlayerSpawner : MonoBehaviour
             pInstance.GetComponent<PlayerInputReceiver>().InitializePlayer();
             pInstance.transform.position = spawnPoints[i].transform.position;
             PlayerModeler playerModeler = pInstance.GetComponentInChildren<PlayerModeler>();
-            GameObject weapon = playerModeler.SetUpPlayerModel((PlayerModelChoice)(i == 0 ? 1 : 0), PlayerWeaponChoice.Baguette);
+            GameObject weapon = playerModeler.SetUpPlayerModel(i == 0 ? PlayerModelChoice.Panda : PlayerModelChoice.Human, PlayerWeaponChoice.Baguette);
             GameObject fx = playerModeler.EffectGet(PlayerWeaponChoice.Baguette);
             yield return (null);
             PlayerAnimations anim = pInstance.GetComponentInChildren<PlayerAnimations>();
