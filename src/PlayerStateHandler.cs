@@ -499,14 +499,10 @@ public class PlayerStateHandler : MonoBehaviour
     /// </summary>
     private bool CheckRequest(ControlRequest r)
     {
-        var indexOfR = requestedControlChanges.IndexOf(r);
-
         int priority = r.priorityOfRequest;
 
         // Check against other requests
-        bool other = requestedControlChanges.Exists((ControlRequest p) => p.priorityOfRequest > priority);
-
-        return !other;
+        return !requestedControlChanges.Exists((ControlRequest p) => p.priorityOfRequest > priority);
     }
 
     private void FulfillRequest(ControlRequest r)
