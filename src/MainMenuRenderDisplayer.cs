@@ -44,12 +44,11 @@ public class MainMenuRenderDisplayer : MonoBehaviour
 
     private void adjustCanvasGroupOpacity()
     {
-        float xTime = Time.deltaTime;
         if (groupOpacity != targetOpacity)
         {
             // Alpha moves by deltaTime per frame, so a full fade takes about one second. The clamp
             // lands exactly on 0 or 1, which stops the != check.
-            groupOpacity = Mathf.Clamp((targetOpacity > groupOpacity ? groupOpacity + xTime : groupOpacity - xTime),
+            groupOpacity = Mathf.Clamp((targetOpacity > groupOpacity ? groupOpacity + Time.deltaTime : groupOpacity - Time.deltaTime),
                 0f, 1f);
 
             for (int i = 0; i < groupsToFade.Length; i++)
