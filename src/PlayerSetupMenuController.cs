@@ -167,17 +167,17 @@ public class PlayerSetupMenuController : MonoBehaviour
             groups = ConfigManager.instance.playerConfigs[PlayerIndex].playerControlScheme
         };
         int index = asset.FindAction("Movement").GetBindingIndex(binding);
-        string test = asset.FindAction("Movement").bindings[index].ToDisplayString();
+        string moveDisplay = asset.FindAction("Movement").bindings[index].ToDisplayString();
         // A composite Movement binding, such as WASD, is read as four consecutive parts after the
         // first part index. This assumes four parts.
         if (asset.FindAction("Movement").bindings[index].isPartOfComposite)
         {
-            test = string.Format("{0}, {1}, {2}, {3}", asset.FindAction("Movement").bindings[index].ToDisplayString(),
+            moveDisplay = string.Format("{0}, {1}, {2}, {3}", asset.FindAction("Movement").bindings[index].ToDisplayString(),
                 asset.FindAction("Movement").bindings[index + 1].ToDisplayString(),
                 asset.FindAction("Movement").bindings[index + 2].ToDisplayString(),
                 asset.FindAction("Movement").bindings[index + 3].ToDisplayString());
         }
-        displayName.text = string.Format("Move: {0} \n Attack: {1} \n Jump: {2}", test, 
+        displayName.text = string.Format("Move: {0} \n Attack: {1} \n Jump: {2}", moveDisplay, 
             asset.FindAction("Attack").GetBindingDisplayString(binding), 
             asset.FindAction("Jump").GetBindingDisplayString(binding));
         
