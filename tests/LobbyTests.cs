@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 12 to 14: the lobby (CharacterSelection), and the rules its joining and costumes rest on.</summary>
+/// <summary>The lobby (CharacterSelection), and the rules its joining and costumes rest on.</summary>
 public class LobbyTests
 {
     static void Tap(string device, string control)

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 22: the main menu's parts, then DidYouKnow's weighting and the panels' wrapping.</summary>
+/// <summary>The main menu's parts, then DidYouKnow's weighting and the panels' wrapping.</summary>
 public class MainMenuTests
 {
     static GameObject Named(string name) => Host.Objects.First(o => o.name == name);

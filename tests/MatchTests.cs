@@ -5,7 +5,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Job 1: a level started directly spawns two keyboard players and plays to its end.</summary>
+/// <summary>A level started directly spawns two keyboard players and plays to its end.</summary>
 public class MatchTests
 {
     [Fact]

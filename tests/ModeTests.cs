@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Rule = GameModeConfiguration.AdditionalGameModeSpecificRules;
 
-/// <summary>Jobs 17 to 21: the game mode levels and the stage parts.</summary>
+/// <summary>The game mode levels and the stage parts.</summary>
 public class ModeTests
 {
     static GameObject Player(int i) => PlayerSpawner.players[i];

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Request = PlayerStateHandler.ControlRequest;
 
-/// <summary>Jobs 2 to 6 and 8: players move, look, jump, attack, stomp, change state, respawn and animate.</summary>
+/// <summary>Players move, look, jump, attack, stomp, change state, respawn and animate.</summary>
 public class PlayerTests
 {
     static GameObject P(int i) => PlayerSpawner.players[i];

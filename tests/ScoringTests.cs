@@ -10,7 +10,7 @@ using Xunit;
 using Manager = GameModeManager;
 
 /// <summary>
-/// Jobs 7, 9, 10 and 11: scoring and the stun meter, the in-match UI and pause, camera and markers,
+/// Scoring and the stun meter, the in-match UI and pause, camera and markers,
 /// leaving a match; then the scoring rules, the stun meter and EndGame's ties.
 /// </summary>
 public class ScoringTests

@@ -9,7 +9,7 @@ using Xunit;
 using Rule = GameModeConfiguration.AdditionalRules;
 using ModeRule = GameModeConfiguration.AdditionalGameModeSpecificRules;
 
-/// <summary>Jobs 15 and 16 and the lobby's rules in a level: GameModeSelection, spawning from the lobby, rule reading and score limits.</summary>
+/// <summary>GameModeSelection, spawning from the lobby, the lobby's rules in a level, rule reading and score limits.</summary>
 public class SelectionTests
 {
     static void Tap(string device, string control)
