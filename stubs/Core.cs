@@ -654,8 +654,7 @@ namespace UnityEngine
             }
             foreach (var child in source.transform.children)
             {
-                var childClone = CloneTree(child.gameObject, map);
-                childClone.transform.SetParentSilently(clone.transform);
+                CloneTree(child.gameObject, map).transform.SetParentSilently(clone.transform);
             }
             return clone;
         }

@@ -24,10 +24,10 @@ namespace UnityEngine.Events
         {
             foreach (var call in m_PersistentCalls.ToList())
             {
-                Object c = call.target;
-                if (c == null) continue;
+                Object target = call.target;
+                if (target == null) continue;
                 object arg = call.useDynamicArgument && hasDynamic ? dynamicArgument : call.argument;
-                var methods = Engine.Methods(c.GetType(), call.methodName);
+                var methods = Engine.Methods(target.GetType(), call.methodName);
                 var m = arg is null
                     ? methods.FirstOrDefault(x => x.GetParameters().Length == 0)
                     : methods.FirstOrDefault(x => x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(arg))
@@ -35,12 +35,12 @@ namespace UnityEngine.Events
                       ?? methods.FirstOrDefault(x => x.GetParameters().Length == 0);
                 if (m is null)
                 {
-                    Debug.LogError("Missing method " + call.methodName + " on " + c.GetType().Name);
+                    Debug.LogError("Missing method " + call.methodName + " on " + target.GetType().Name);
                     continue;
                 }
                 var ps = m.GetParameters();
                 object[] args = ps.Length == 0 ? null : ps.Select((p, i) => i == 0 && arg is not null && p.ParameterType.IsInstanceOfType(arg) ? arg : p.DefaultValue).ToArray();
-                m.Invoke(c, args);
+                m.Invoke(target, args);
             }
         }
     }

@@ -443,8 +443,7 @@ namespace UnityEngine.InputSystem
                 if (matchPaths.Count > 0 && !matchPaths.Any(p => PathMatchesDevice(p, control))) return false;
                 if (excluded.Any(p => PathMatchesDevice(p, control))) return false;
                 InputSystem.rebinds.Remove(this);
-                string path = control.path;
-                if (bindingIndex >= 0) action.ApplyBindingOverride(bindingIndex, path);
+                if (bindingIndex >= 0) action.ApplyBindingOverride(bindingIndex, control.path);
                 onComplete?.Invoke(this);
                 return true;
             }
@@ -605,9 +604,9 @@ namespace UnityEngine.InputSystem
                 if (c.Magnitude > 0f) Change(c, 0f, Vector2.zero);
             device.added = false;
             devices.Remove(device);
-            if (device == (InputDevice)Keyboard.current) Keyboard.current = devices.OfType<Keyboard>().LastOrDefault();
-            if (device == (InputDevice)Gamepad.current) Gamepad.current = devices.OfType<Gamepad>().LastOrDefault();
-            if (device == (InputDevice)Mouse.current) Mouse.current = devices.OfType<Mouse>().LastOrDefault();
+            if (device == Keyboard.current) Keyboard.current = devices.OfType<Keyboard>().LastOrDefault();
+            if (device == Gamepad.current) Gamepad.current = devices.OfType<Gamepad>().LastOrDefault();
+            if (device == Mouse.current) Mouse.current = devices.OfType<Mouse>().LastOrDefault();
             foreach (var player in PlayerInput.all.ToList()) player.DeviceRemoved(device);
         }
 
@@ -616,8 +615,7 @@ namespace UnityEngine.InputSystem
             if (!control.device.added) return;
             control.buttonValue = button;
             control.vectorValue = vector;
-            var rebind = rebinds.FirstOrDefault();
-            rebind?.Offer(control);
+            rebinds.FirstOrDefault()?.Offer(control);
             foreach (var action in enabledActions.ToList()) action.Process(control);
         }
     }
@@ -678,8 +676,7 @@ namespace UnityEngine.InputSystem
             pendingDevices = pairWithDevices;
             try
             {
-                var clone = Object.Instantiate(prefab);
-                return clone.GetComponentInChildren<PlayerInput>();
+                return Object.Instantiate(prefab).GetComponentInChildren<PlayerInput>();
             }
             finally
             {
