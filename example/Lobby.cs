@@ -68,8 +68,8 @@ public static partial class Game
         var lockIn = Button(main.transform, "LockIn", c, "LockIn", true);
 
         var ready = Obj("ReadyPanel", menu.transform, active: false);
-        var name = Obj("NameInput", ready.transform).AddComponent<TMP_InputField>();
-        Host.Wire(name.onEndEdit, c, "SetPlayerNameInConfig");
+        var nameInput = Obj("NameInput", ready.transform).AddComponent<TMP_InputField>();
+        Host.Wire(nameInput.onEndEdit, c, "SetPlayerNameInConfig");
         var readyButton = Button(ready.transform, "Ready", c, "ReadyPlayer");
         Button(ready.transform, "Unready", c, "UnReadyPlayer");
         var back = Button(ready.transform, "Back", c, "LockIn", false);
@@ -97,7 +97,7 @@ public static partial class Game
         Add<PlayerSetupMenuController>(menu, "models", models, "weapons", weapons, "titleText", title, "readyPanel", ready, "menuPanel", main,
             "rebindPanel", rebind, "paletteSelect", palette, "rebinder", brain, "readyButton", readyButton, "unreadyButton", back,
             "joinButton", lockIn, "mainParent", menu, "duplicateButton", duplicate, "modelChosen", chosen, "modelImage", image,
-            "subImage", subImage, "displayName", controls, "nameInput", name, "paletteOne", one, "paletteTwo", two);
+            "subImage", subImage, "displayName", controls, "nameInput", nameInput, "paletteOne", one, "paletteTwo", two);
         return menu;
     });
 }

@@ -102,13 +102,13 @@ public static partial class Game
         var line = Text(trivia.transform, "TriviaText");
         DidYouKnow.TriviaCategory Category(string name, int weight, params string[] lines) =>
             new DidYouKnow.TriviaCategory { categoryName = name, categoryWeight = weight, categoryLines = lines };
-        var know = Add<DidYouKnow>(trivia, "displayText", line, "categories", new[]
+        var didYouKnow = Add<DidYouKnow>(trivia, "displayText", line, "categories", new[]
         {
             Category("Tips", 20, "Hold attack to charge a swing.", "Land on a head to stun its owner."),
             Category("Modes", 10, "In Floor is Lava, stone platforms cool you down.", "Four-Ball goals cost their owner points."),
             Category("Lore", 10, "The baguette was the first weapon.")
         });
-        var next = Button(trivia.transform, "NextTrivia", know, "DisplayRandomLine");
+        var next = Button(trivia.transform, "NextTrivia", didYouKnow, "DisplayRandomLine");
         Add<ButtonAuto>(next.gameObject, "parent", play);
         Add<MainMenuRenderDisplayer>(canvas.gameObject, "inputSystem", module, "groupsToFade", new[] { menuGroup, triviaGroup });
 

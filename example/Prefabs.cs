@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using StandIn;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using GalteTra.LSAssets.Scripts.LevelManagement;
